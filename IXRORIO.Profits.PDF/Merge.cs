@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -83,11 +82,11 @@ namespace IXRORIO.Profits.PDF {
                 if (!loadAll ()) {
                     return -1;
                 }
-                PdfDocument r_dest = new PdfDocument();
+                PdfDocument merged = new PdfDocument();
 
                 foreach (PdfDocument doc in doc_to_merge) {
                     foreach (PdfPage p in doc.Pages) {
-                        r_dest.AddPage (p);
+                        merged.AddPage (p);
                     }
                 }
                 doc_to_merge.Clear();
@@ -97,7 +96,7 @@ namespace IXRORIO.Profits.PDF {
                     // The output is saved to a temp file first so the destination is not deleted
                     // when saving fails.
                     tmp = Path.GetTempFileName ();
-                    r_dest.Save (tmp);
+                    merged.Save (tmp);
                 }
                 catch (PdfSharp.PdfSharpException e) {
                     setErr (e.ToString ());
@@ -109,8 +108,8 @@ namespace IXRORIO.Profits.PDF {
                 }
                 File.Move (tmp, dest_file);
             }
-            catch (Exception ee) {
-                setErr (ee.Message);
+            catch (Exception e) {
+                setErr (e.Message);
                 return -1;
             }
             return 0;
