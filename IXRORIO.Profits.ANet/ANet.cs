@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Data.SqlTypes;
 using AuthorizeNet;
 
 namespace IXRORIO.Profits.ANet {
@@ -133,8 +132,7 @@ namespace IXRORIO.Profits.ANet {
         }
 
         public AuthorizeNet.GatewayRequest create_request() {
-            AuthorizeNet.VoidRequest req = new AuthorizeNet.VoidRequest(_transid);
-            return req;
+            return new AuthorizeNet.VoidRequest(_transid);
         }
 
         public void setResponse(IGatewayResponse resp) {
@@ -178,8 +176,7 @@ namespace IXRORIO.Profits.ANet {
         public AuthorizeNet.GatewayRequest create_request() {
             // Amount, transaction id and auth code go to the gateway as set; the amount defaults
             // to zero when amt was never called.
-            AuthorizeNet.CaptureRequest req = new AuthorizeNet.CaptureRequest(_amt, _transid, _authcode);
-            return req;
+            return new AuthorizeNet.CaptureRequest(_amt, _transid, _authcode);
         }
 
         public void setResponse(IGatewayResponse resp) {
@@ -328,12 +325,10 @@ namespace IXRORIO.Profits.ANet {
         /// </summary>
         public int getTransState(string transId, out ITrans otrans) {
             try {
-                AuthorizeNet.ReportingGateway ag = new AuthorizeNet.ReportingGateway(_apiLogin, _transactionKey, _mode);
-
-                AuthorizeNet.Transaction ret = ag.GetTransactionDetails(transId);
+                AuthorizeNet.ReportingGateway reporting = new AuthorizeNet.ReportingGateway(_apiLogin, _transactionKey, _mode);
 
                 // Wraps the reporting result so COM callers reach it through ITrans.
-                otrans = new Transaction(ret);
+                otrans = new Transaction(reporting.GetTransactionDetails(transId));
 
                 return ok;
             }
